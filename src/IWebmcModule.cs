@@ -1,0 +1,8 @@
+namespace webmc
+{
+    interface IWebmcModule
+    {
+        string MYPATH { get;}
+        string USAGE { get;}
+    }
+}
