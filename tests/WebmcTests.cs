@@ -31,18 +31,23 @@ namespace webmc.Tests
             return m_fixture.Client.SendAsync(request).Result;
         }
 
+        private static byte[] Content(HttpResponseMessage response)
+        {
+            return response.Content.ReadAsByteArrayAsync().Result;
+        }
+
         private string Fails(string path, HttpStatusCode status)
         {
             HttpResponseMessage response = Send(path);
             Assert.Equal(status, response.StatusCode);
-            return response.Content.ReadAsStringAsync().Result;
+            return Encoding.UTF8.GetString(Content(response));
         }
 
         private byte[] Bytes(string path)
         {
             HttpResponseMessage response = Send(path);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            return response.Content.ReadAsByteArrayAsync().Result;
+            return Content(response);
         }
 
         private JObject Json(string path)
@@ -76,17 +81,17 @@ namespace webmc.Tests
         {
             HttpResponseMessage response = Send("images/icon_small_play.png");
             Assert.Equal("image/png", response.Content.Headers.ContentType.MediaType);
-            byte[] png = response.Content.ReadAsByteArrayAsync().Result;
+            byte[] png = Content(response);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4));
             string lastModified = response.Content.Headers.GetValues("Last-Modified").Single();
 
             HttpResponseMessage notModified = Send("images/icon_small_play.png", null, lastModified);
             Assert.Equal(HttpStatusCode.NotModified, notModified.StatusCode);
-            Assert.Empty(notModified.Content.ReadAsByteArrayAsync().Result);
+            Assert.Empty(Content(notModified));
 
             HttpResponseMessage head = Send("images/icon_small_play.png", HttpMethod.Head);
             Assert.Equal(HttpStatusCode.OK, head.StatusCode);
-            Assert.Empty(head.Content.ReadAsByteArrayAsync().Result);
+            Assert.Empty(Content(head));
         }
 
         [Fact]

@@ -10,50 +10,35 @@ namespace HttpServer.Headers
         string Name { get; }
     }
 
-    public class StringHeader : IHeader
+    public class Header<T> : IHeader
     {
-        public StringHeader(string name, string value)
+        public Header(string name, T value)
         {
             Name = name;
             Value = value;
         }
 
         public string Name { get; private set; }
-        public string Value { get; set; }
+        public T Value { get; set; }
 
         public override string ToString()
         {
-            return Value;
+            return Convert.ToString(Value, CultureInfo.InvariantCulture);
         }
     }
 
-    public class NumericHeader : IHeader
+    public class StringHeader : Header<string>
     {
-        public NumericHeader(string name, long value)
+        public StringHeader(string name, string value) : base(name, value)
         {
-            Name = name;
-            Value = value;
-        }
-
-        public string Name { get; private set; }
-        public long Value { get; set; }
-
-        public override string ToString()
-        {
-            return Value.ToString(CultureInfo.InvariantCulture);
         }
     }
 
-    public class DateHeader : IHeader
+    public class DateHeader : Header<DateTime>
     {
-        public DateHeader(string name, DateTime value)
+        public DateHeader(string name, DateTime value) : base(name, value)
         {
-            Name = name;
-            Value = value;
         }
-
-        public string Name { get; private set; }
-        public DateTime Value { get; set; }
 
         public override string ToString()
         {

@@ -31,7 +31,7 @@ namespace HttpServer.Messages
         {
             Status = HttpStatusCode.OK;
             ContentType = new StringHeader("Content-Type", "text/html");
-            ContentLength = new NumericHeader("Content-Length", 0);
+            ContentLength = new Header<long>("Content-Length", 0);
         }
 
         internal Response(HttpStatusCode status, string message) : this()
@@ -45,7 +45,7 @@ namespace HttpServer.Messages
 
         public HttpStatusCode Status { get; set; }
         public StringHeader ContentType { get; private set; }
-        public NumericHeader ContentLength { get; private set; }
+        public Header<long> ContentLength { get; private set; }
 
         public Stream Body
         {

@@ -124,7 +124,7 @@ namespace WMPLib
 
         public IWMPStringCollection getStringCollectionByQuery(string bstrAttribute, IWMPQuery pQuery, string bstrMediaType, string bstrSortAttribute, bool fSortAscending)
         {
-            return new Strings(Find(pQuery, bstrMediaType, bstrSortAttribute, fSortAscending).Select(media => media[bstrAttribute]).Distinct().ToList());
+            return new Strings(Find(pQuery, bstrMediaType, bstrSortAttribute, fSortAscending).Select(media => media[bstrAttribute]).Distinct());
         }
 
         public IWMPPlaylist getPlaylistByQuery(IWMPQuery pQuery, string bstrMediaType, string bstrSortAttribute, bool fSortAscending)
@@ -136,15 +136,14 @@ namespace WMPLib
         {
             return new PlaylistArray(m_items
                 .Where(item => item.IsOfType("Playlist") && string.Equals(item.name, bstrName, StringComparison.OrdinalIgnoreCase))
-                .Select(playlist => new Playlist(playlist.Members.Select(id => m_items.First(track => track["TrackingID"] == id)).ToList()))
-                .ToList());
+                .Select(playlist => (IWMPPlaylist)new Playlist(playlist.Members.Select(id => m_items.First(track => track["TrackingID"] == id)))));
         }
 
-        private List<Media> Find(IWMPQuery query, string mediaType, string sortAttribute, bool ascending)
+        private IEnumerable<Media> Find(IWMPQuery query, string mediaType, string sortAttribute, bool ascending)
         {
             IEnumerable<Media> found = m_items.Where(item => item.IsOfType(mediaType) && ((Query)query).Matches(item));
             IComparer<string> comparer = Comparer<string>.Create(CompareValues);
-            return (ascending ? found.OrderBy(item => item[sortAttribute], comparer) : found.OrderByDescending(item => item[sortAttribute], comparer)).ToList();
+            return (ascending ? found.OrderBy(item => item[sortAttribute], comparer) : found.OrderByDescending(item => item[sortAttribute], comparer));
         }
 
         // Numbers sort as numbers, the rest as text ignoring case.
@@ -240,64 +239,55 @@ namespace WMPLib
         }
     }
 
-    internal class Strings : IWMPStringCollection
+    internal class Items<T>
     {
-        private readonly List<string> m_values;
+        private readonly List<T> m_items;
 
-        public Strings(List<string> values)
+        public Items(IEnumerable<T> items)
         {
-            m_values = values;
+            m_items = items.ToList();
         }
 
         public int count
         {
-            get { return m_values.Count; }
+            get { return m_items.Count; }
         }
 
-        public string Item(int lIndex)
+        public T Item(int lIndex)
         {
-            return m_values[lIndex];
+            return m_items[lIndex];
         }
     }
 
-    internal class Playlist : IWMPPlaylist
+    internal class Strings : Items<string>, IWMPStringCollection
     {
-        private readonly List<Media> m_media;
-
-        public Playlist(List<Media> media)
+        public Strings(IEnumerable<string> values) : base(values)
         {
-            m_media = media;
         }
+    }
 
-        public int count
+    internal class PlaylistArray : Items<IWMPPlaylist>, IWMPPlaylistArray
+    {
+        public PlaylistArray(IEnumerable<IWMPPlaylist> playlists) : base(playlists)
         {
-            get { return m_media.Count; }
+        }
+    }
+
+    internal class Playlist : Items<IWMPMedia>, IWMPPlaylist
+    {
+        public Playlist(IEnumerable<IWMPMedia> media) : base(media)
+        {
         }
 
         [IndexerName("Items")]
         public IWMPMedia this[int lIndex]
         {
-            get { return m_media[lIndex]; }
+            get { return Item(lIndex); }
         }
 
         public IWMPMedia get_Item(int lIndex)
         {
-            return m_media[lIndex];
-        }
-    }
-
-    internal class PlaylistArray : IWMPPlaylistArray
-    {
-        private readonly List<Playlist> m_playlists;
-
-        public PlaylistArray(List<Playlist> playlists)
-        {
-            m_playlists = playlists;
-        }
-
-        public IWMPPlaylist Item(int lIndex)
-        {
-            return m_playlists[lIndex];
+            return Item(lIndex);
         }
     }
 }
