@@ -12,7 +12,8 @@ namespace HttpServer.Modules
     }
 
     /// <summary>
-    /// Sends the file that the resource provider finds for the request's path, typed by its extension.
+    /// Sends the file that the resource provider finds for the request's path, typed by its extension
+    /// from the stand-in's own small table whatever useDefaultMimeTypes says.
     /// </summary>
     public class FileModule : IModule
     {
