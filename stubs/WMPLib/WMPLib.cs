@@ -89,7 +89,8 @@ namespace WMPLib
 
         public MediaLibrary(string path)
         {
-            foreach (JObject item in JArray.Parse(File.ReadAllText(path)))
+            // Without a library file the library is empty.
+            foreach (JObject item in path == null ? new JArray() : JArray.Parse(File.ReadAllText(path)))
             {
                 m_items.Add(new Media(item));
             }
@@ -143,7 +144,7 @@ namespace WMPLib
         {
             IEnumerable<Media> found = m_items.Where(item => item.IsOfType(mediaType) && ((Query)query).Matches(item));
             IComparer<string> comparer = Comparer<string>.Create(CompareValues);
-            return (ascending ? found.OrderBy(item => item[sortAttribute], comparer) : found.OrderByDescending(item => item[sortAttribute], comparer));
+            return ascending ? found.OrderBy(item => item[sortAttribute], comparer) : found.OrderByDescending(item => item[sortAttribute], comparer);
         }
 
         // Numbers sort as numbers, the rest as text ignoring case.
