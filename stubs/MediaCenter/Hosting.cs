@@ -46,8 +46,9 @@ namespace Microsoft.MediaCenter.Hosting
         /// </summary>
         public void GoToPage(string source, IDictionary<string, object> uiProperties)
         {
-            string[] parts = new Uri(source).AbsolutePath.Trim('/').Split('/');
-            ResourceManager resources = new ResourceManager(parts[0], Assembly.Load(new Uri(source).Host));
+            Uri address = new Uri(source);
+            string[] parts = address.AbsolutePath.Trim('/').Split('/');
+            ResourceManager resources = new ResourceManager(parts[0], Assembly.Load(address.Host));
             byte[] markup = resources.GetObject(parts[1]) as byte[];
             if (markup == null)
             {
