@@ -36,10 +36,11 @@ namespace webmc
 					throw new HttpException(System.Net.HttpStatusCode.BadRequest, USAGE);
 				
 				// Images come from this assembly's resources, so the install date serves as their
-				// modification time. A client copy dated at or before it gets 304.
+				// modification time. A client copy dated at or after it, to the whole second that an
+				// HTTP date carries, gets 304; an older one gets the image.
 				var lastModified = context.Request.Headers["If-Modified-Since"] as DateHeader;
 				if (lastModified != null) {
-					if (lastModified.Value <= Webmc.InstallDate)
+					if (lastModified.Value >= Webmc.InstallDate.AddTicks(-(Webmc.InstallDate.Ticks % TimeSpan.TicksPerSecond)))
 						context.Response.Status = HttpStatusCode.NotModified;
 				}
 				

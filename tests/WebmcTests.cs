@@ -89,6 +89,10 @@ namespace webmc.Tests
             Assert.Equal(HttpStatusCode.NotModified, notModified.StatusCode);
             Assert.Empty(Content(notModified));
 
+            HttpResponseMessage older = Send("images/icon_small_play.png", null, "Sat, 01 Jan 2000 00:00:00 GMT");
+            Assert.Equal(HttpStatusCode.OK, older.StatusCode);
+            Assert.Equal(png, Content(older));
+
             HttpResponseMessage head = Send("images/icon_small_play.png", HttpMethod.Head);
             Assert.Equal(HttpStatusCode.OK, head.StatusCode);
             Assert.Empty(Content(head));
