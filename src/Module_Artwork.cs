@@ -116,6 +116,7 @@ namespace webmc
                     }
                     MemoryStream imageStream = new MemoryStream();
                     image.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                    image.Dispose();
                     imageStream.Seek(0, SeekOrigin.Begin);
                     imageBuffer = new byte[imageStream.Length];
                     int size = imageStream.Read(imageBuffer, 0, imageBuffer.Length); // synchronous

@@ -88,6 +88,7 @@ namespace webmc
                     jsonObject.Add("x-exception", ex.ToString());
                     jsonObject.Add(context.Request.Uri.AbsolutePath, false.ToString());
                 }
+                mce_displayswitch.Dispose();
 
                 // Respond with json
                 return OutputData.Output(context, jsonObject);

@@ -56,6 +56,7 @@ namespace webmc
 						throw new HttpException(System.Net.HttpStatusCode.BadRequest, "Error loading image: "+imageName);
 
 					bitmap.Save(ms, ImageFormat.Png);
+					bitmap.Dispose();
 					ms.Seek(0, SeekOrigin.Begin);
 					bytes = new byte[ms.Length];
 					int read = ms.Read(bytes, 0, bytes.Length);

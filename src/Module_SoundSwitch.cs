@@ -72,6 +72,7 @@ namespace webmc
 					jObject.Add(context.Request.Uri.AbsolutePath, false.ToString());
 				}
 					
+				process.Dispose();
 
 				return OutputData.Output(context, jObject);
 			}

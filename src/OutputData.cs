@@ -49,7 +49,7 @@ namespace webmc
                     bytes = Encoding.UTF8.GetBytes(json.ToString());
                     context.Response.ContentType.Value = "application/json";
                     break;
-                case "png":
+                case "png" when json["image"] != null:
                     bytes = json.Value<byte[]>("image");
                     context.Response.ContentType.Value = "image/png";
                     break;

@@ -95,6 +95,7 @@ namespace webmc
                 m_httpServer.Start(5);
 
                 m_waitHandle.WaitOne();
+                m_httpServer.Stop();
             }
             catch (Exception ex)
             {

@@ -57,6 +57,8 @@ namespace webmc
             interlocutor.Start();
 
             interlocutor.WaitForExit();
+
+            interlocutor.Dispose();
         }
     }
 }

@@ -56,6 +56,8 @@ namespace webmc
             interlocutor.Start();
 
             interlocutor.WaitForExit();
+
+            interlocutor.Dispose();
         }
     }
 }

@@ -66,6 +66,14 @@ namespace HttpServer
             }
         }
 
+        public void Stop()
+        {
+            foreach (HttpListener listener in m_listeners)
+            {
+                listener.Stop();
+            }
+        }
+
         internal void Process(HttpListenerContext httpContext)
         {
             RequestContext context = new RequestContext(httpContext.Request);
@@ -125,6 +133,11 @@ namespace HttpServer
             });
             thread.IsBackground = true;
             thread.Start();
+        }
+
+        internal void Stop()
+        {
+            m_listener.Close();
         }
     }
 }
