@@ -39,7 +39,7 @@ namespace webmc
 
         public Module_Albums()
         {
-            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
 
             string[] albumColumns = new string[]
             {
@@ -74,7 +74,7 @@ namespace webmc
                 JArray jsonArray = new JArray();
                 JObject albumObject = null;
 
-                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
                 IWMPQuery query;
                 IWMPStringCollection allAlbumIDs;
                 IWMPPlaylist albumTracks;

@@ -43,7 +43,7 @@ namespace webmc
                 builder.AppendLine("<hr>");
                 for (int i = 0; i < m_modules.Length; i++)
                 {
-                    IWebmcModule module = (IWebmcModule)(m_modules[i]);
+                    IWebmcModule module = (IWebmcModule)m_modules[i];
                     builder.AppendFormat("{0}<br>", module.USAGE);
                 }
                 builder.AppendLine("<hr>");

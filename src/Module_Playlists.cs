@@ -39,7 +39,7 @@ namespace webmc
 
         public Module_Playlists()
         {
-            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
 
             string[] playlistColumns = new string[]
             {
@@ -72,7 +72,7 @@ namespace webmc
                 JArray jsonArray = new JArray();
                 JObject trackObject = null;
 
-                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
                 IWMPQuery query;
                 IWMPMedia track;
                 IWMPPlaylist playlist;

@@ -94,8 +94,8 @@ namespace webmc
 							// A playlist match is a media item whose name is then looked up in the
 							// playlist collection. The first playlist with that name is used.
 							var playlistResults = mc.getPlaylistByQuery(query, v[1], "Title", true);
-							var media2 = (IWMPMedia)playlistResults.get_Item(0);
-							media = (IWMPPlaylist)playlistCollection.getByName(((IWMPMedia)media2).name).Item(0);
+							var media2 = playlistResults.get_Item(0);
+							media = playlistCollection.getByName(media2.name).Item(0);
 
 						}
 					}
@@ -119,7 +119,7 @@ namespace webmc
 					jArray = new JArray();
 					for(int ii=0; ii<media.count; ii++)
 					{
-						var track = (IWMPMedia)media.get_Item(ii);
+						var track = media.get_Item(ii);
 						JObject trackObject = new JObject();
 						foreach(var mediaAtom in m_trackMediaAtoms)
 						{

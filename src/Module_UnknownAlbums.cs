@@ -38,7 +38,7 @@ namespace webmc
 
         public Module_UnknownAlbums()
         {
-            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+            IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
 
             string[] trackColumns = new string[]
             {
@@ -73,7 +73,7 @@ namespace webmc
                 JObject jsonObject = new JObject();
                 JArray jsonArray = new JArray();
                 JObject track = null;
-                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
                 
                 if (!context.Request.Uri.AbsolutePath.StartsWith(MYPATH))
                 {

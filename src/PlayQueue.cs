@@ -27,7 +27,7 @@ namespace webmc
             {
                 JObject jsonObject = new JObject();
                 MediaCenterEnvironment mce = WebmcBackgroundAddIn.Host.MediaCenterEnvironment;
-                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)((IWMPPlayer4)WebmcBackgroundAddIn.Host.Player).mediaCollection;
+                IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
                 IWMPQuery query;
                 IWMPStringCollection tracks = null;
 

@@ -12,14 +12,10 @@ using Newtonsoft.Json.Linq;
 
 namespace WMPLib
 {
-    public interface IWMPPlayer4
+    public interface WindowsMediaPlayer
     {
         IWMPMediaCollection2 mediaCollection { get; }
         IWMPPlaylistCollection playlistCollection { get; }
-    }
-
-    public interface WindowsMediaPlayer : IWMPPlayer4
-    {
     }
 
     public interface IWMPMediaCollection2
