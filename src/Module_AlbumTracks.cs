@@ -103,14 +103,14 @@ namespace webmc
                     if (list_media.getItemInfoByAtom(m_albumMediaAtoms["WM/AlbumArtist"]).StartsWith(strFilter, StringComparison.InvariantCultureIgnoreCase))
                     {
                         foreach (KeyValuePair<string, int> atom in m_albumMediaAtoms)
-                            oAlbum.Add(atom.Key.ToString(), list_media.getItemInfoByAtom(atom.Value));
+                            oAlbum.Add(atom.Key, list_media.getItemInfoByAtom(atom.Value));
                         JArray aTracks = new JArray();
                         for (int itrackkey = 0; itrackkey < list.count; itrackkey++)
                         {
                             list_media = list[itrackkey];
                             JObject oTrack = new JObject();
                             foreach (KeyValuePair<string, int> atom in m_trackMediaAtoms)
-                                oTrack.Add(atom.Key.ToString(), list_media.getItemInfoByAtom(atom.Value));
+                                oTrack.Add(atom.Key, list_media.getItemInfoByAtom(atom.Value));
                             aTracks.Add(oTrack);
                         }
                         oAlbum.Add("tracksArray", aTracks);

@@ -119,7 +119,7 @@ namespace webmc
                     {
                         foreach (KeyValuePair<string, int> pair in m_albumMediaAtoms)
                         {
-                            albumObject.Add(pair.Key.ToString(), firstTrackOfAlbum.getItemInfoByAtom(pair.Value));
+                            albumObject.Add(pair.Key, firstTrackOfAlbum.getItemInfoByAtom(pair.Value));
                         }
 
                         jsonArray.Add(albumObject);

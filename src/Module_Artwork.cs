@@ -80,8 +80,7 @@ namespace webmc
 
                 bool ok = false;
                 byte[] imageBuffer;
-                string strFilenameImage;
-                strFilenameImage = strFilename1 + "\\Folder.jpg";
+                string strFilenameImage = strFilename1 + "\\Folder.jpg";
                 if (!ok)
                     if (File.Exists(strFilenameImage))
                         if (_loadImage(strFilenameImage, out imageBuffer))
@@ -102,16 +101,16 @@ namespace webmc
                     // write album title on image
                     Bitmap image = Resources.album_missing;
                     files = collection.getStringCollectionByQuery("WM/AlbumTitle", query, "Audio", "Artist", true);
-                    object album = files.Item(0);
+                    string album = files.Item(0);
                     using (Graphics graphics = Graphics.FromImage(image))
                     {
                         RectangleF rect = new RectangleF(10, 10, image.Width - 10, image.Height - 10);
                         using (Font font = new Font("Arial", 16))
                         {
                             rect.Offset(1, 1);
-                            graphics.DrawString(album.ToString(), font, Brushes.White, rect);
+                            graphics.DrawString(album, font, Brushes.White, rect);
                             rect.Offset(-1, -1);
-                            graphics.DrawString(album.ToString(), font, Brushes.Black, rect);
+                            graphics.DrawString(album, font, Brushes.Black, rect);
                         }
                     }
                     MemoryStream imageStream = new MemoryStream();

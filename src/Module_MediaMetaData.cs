@@ -120,7 +120,7 @@ namespace webmc
 					// throws and goes to the general handler.
 					foreach(var mediaMetadataPair in mediaMetadata)
 					{
-						if(mediaMetadataPair.Key.ToString() == "TrackDuration")
+						if(mediaMetadataPair.Key == "TrackDuration")
 						{
 							// Formatted as hh:mm:ss with fractions dropped, so 3725 seconds gives
 							// 01:02:05. More than 99 hours prints extra hour digits.
@@ -128,13 +128,10 @@ namespace webmc
 							double hours = Math.Floor(totalSeconds / 3600);
 							double minutes = Math.Floor((totalSeconds - (hours * 3600))/60.0);
 							double seconds = Math.Floor(totalSeconds - (hours * 3600) - (minutes * 60));
-							var ss = new System.Text.StringBuilder();
-							ss.AppendFormat("{0:D2}:{1:D2}:{2:D2}", Convert.ToInt32(hours), Convert.ToInt32(minutes), Convert.ToInt32(seconds));
-
-							jObject.Add(mediaMetadataPair.Key.ToString(), ss.ToString());
+							jObject.Add(mediaMetadataPair.Key, string.Format("{0:D2}:{1:D2}:{2:D2}", Convert.ToInt32(hours), Convert.ToInt32(minutes), Convert.ToInt32(seconds)));
 						}
 						else
-							jObject.Add(mediaMetadataPair.Key.ToString(), mediaMetadataPair.Value.ToString());
+							jObject.Add(mediaMetadataPair.Key, mediaMetadataPair.Value.ToString());
 					}
 				}
 

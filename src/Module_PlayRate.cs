@@ -68,7 +68,6 @@ namespace webmc
                 USAGE += name + "|";
             }
             USAGE = USAGE.TrimEnd(new char[] { '|' });
-            USAGE = USAGE;
         }
         public ProcessingResult Process(RequestContext context)
         {

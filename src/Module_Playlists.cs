@@ -99,7 +99,7 @@ namespace webmc
 
                     foreach (KeyValuePair<string, int> pair in m_playlistAtoms)
                     {
-                        trackObject.Add(pair.Key.ToString(), track.getItemInfoByAtom(pair.Value));
+                        trackObject.Add(pair.Key, track.getItemInfoByAtom(pair.Value));
                     }
 
                     jsonArray.Add(trackObject);

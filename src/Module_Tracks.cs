@@ -116,14 +116,13 @@ namespace webmc
 				}
 				else
 				{
-					jArray = new JArray();
 					for(int ii=0; ii<media.count; ii++)
 					{
 						var track = media.get_Item(ii);
 						JObject trackObject = new JObject();
 						foreach(var mediaAtom in m_trackMediaAtoms)
 						{
-							trackObject.Add(mediaAtom.Key.ToString(), track.getItemInfoByAtom(mediaAtom.Value));
+							trackObject.Add(mediaAtom.Key, track.getItemInfoByAtom(mediaAtom.Value));
 						}
 						jArray.Add(trackObject);
 					}

@@ -74,11 +74,6 @@ namespace webmc
                 JArray jsonArray = new JArray();
                 JObject track = null;
                 IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
-                
-                if (!context.Request.Uri.AbsolutePath.StartsWith(MYPATH))
-                {
-                    return ProcessingResult.Continue;
-                }
 
                 if (!(MYPATH.EndsWith(Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath))))
                 {
@@ -98,7 +93,7 @@ namespace webmc
 
                     foreach (KeyValuePair<string, int> pair in m_trackMediaAtoms)
                     {
-                        track.Add(pair.Key.ToString(), track1.getItemInfoByAtom(pair.Value));
+                        track.Add(pair.Key, track1.getItemInfoByAtom(pair.Value));
                     }
 
                     jsonArray.Add(track);

@@ -66,7 +66,7 @@ namespace webmc
                     break;
             }
 
-            if (noCache == true)
+            if (noCache)
             {
                 // No caching on absolutely anything
                 context.Response.Add(new StringHeader("Cache-Control", "no-cache, must-revalidate"));

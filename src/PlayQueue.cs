@@ -81,9 +81,9 @@ namespace webmc
 
                 for (int i = 0; i < tracks.count; i++)
                 {
-                    if (queue == false)
+                    if (!queue)
                     {
-                        queue = (i == 0 ? false : true);
+                        queue = i != 0;
                     }
                     mce.PlayMedia(MediaType.Audio, tracks.Item(i), queue);
                 }
