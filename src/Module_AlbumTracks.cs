@@ -84,19 +84,19 @@ namespace webmc
                 {
                     query.addCondition("WM/AlbumArtist", "BeginsWith", strFilter);
                 }
-                IWMPStringCollection adds;
+                IWMPStringCollection albumIDs;
                 try
                 {
-                    adds = collection.getStringCollectionByQuery("AlbumID", query, "Audio", "Author", true);
+                    albumIDs = collection.getStringCollectionByQuery("AlbumID", query, "Audio", "Author", true);
                 }
                 catch (Exception e)
                 {
                     throw new HttpException(System.Net.HttpStatusCode.BadRequest, "getStringCollectionByQuery failed with query " + strFilter + ": " + e.ToString());
                 }
-                for (int iaddkey = 0; iaddkey < adds.count; iaddkey++)
+                for (int ialbumkey = 0; ialbumkey < albumIDs.count; ialbumkey++)
                 {
                     query = collection.createQuery();
-                    query.addCondition("AlbumID", "Equals", adds.Item(iaddkey));
+                    query.addCondition("AlbumID", "Equals", albumIDs.Item(ialbumkey));
                     IWMPPlaylist list = collection.getPlaylistByQuery(query, "Audio", "WM/AlbumArtist", true);
                     JObject oAlbum = new JObject();
                     IWMPMedia list_media = list[0];

@@ -76,11 +76,11 @@ namespace webmc
                 {
                     throw new HttpException(System.Net.HttpStatusCode.BadRequest, "Multiple items with TrackingID " + strTrackingID);
                 }
-                string strFilename1 = Path.GetDirectoryName(files.Item(0)); // first one
+                string strDirectory = Path.GetDirectoryName(files.Item(0)); // first one
 
                 bool ok = false;
                 byte[] imageBuffer;
-                string strFilenameImage = strFilename1 + "\\Folder.jpg";
+                string strFilenameImage = strDirectory + "\\Folder.jpg";
                 if (!ok)
                     if (File.Exists(strFilenameImage))
                         if (_loadImage(strFilenameImage, out imageBuffer))
@@ -88,7 +88,7 @@ namespace webmc
                             ok = true;
                             result.Add("image", imageBuffer);
                         }
-                strFilenameImage = strFilename1 + "\\AlbumArtSmall.jpg";
+                strFilenameImage = strDirectory + "\\AlbumArtSmall.jpg";
                 if (!ok)
                     if (File.Exists(strFilenameImage))
                         if (_loadImage(strFilenameImage, out imageBuffer))

@@ -34,27 +34,27 @@ namespace webmc
 			try {
 				JObject jObject = new JObject();
 
-				string volArgument = Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath);
-				if(volArgument.Length < 1)
+				string deviceArgument = Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath);
+				if(deviceArgument.Length < 1)
 					throw new HttpException(System.Net.HttpStatusCode.BadRequest, USAGE);
 
-				int setLevel;
+				int deviceNumber;
 				try {
-					setLevel = Int32.Parse(volArgument);
+					deviceNumber = Int32.Parse(deviceArgument);
 				}
 				catch {
 					throw new HttpException(System.Net.HttpStatusCode.BadRequest, USAGE);
 				}
 				// The number must be from 0 to 50 inclusive and is passed on unchanged.
-				if(setLevel > 50 || setLevel < 0)
+				if(deviceNumber > 50 || deviceNumber < 0)
 					throw new HttpException(System.Net.HttpStatusCode.BadRequest, USAGE);
 
                 var swapExe = Path.Combine(Webmc.BinDir, "setaudio_itemn.exe");
                 jObject.Add("x-binaryPath", swapExe);
-				jObject.Add("x-deviceNumber", setLevel.ToString());
+				jObject.Add("x-deviceNumber", deviceNumber.ToString());
                 var process = new Process();
                 process.StartInfo.FileName = swapExe;
-                process.StartInfo.Arguments = setLevel.ToString();
+                process.StartInfo.Arguments = deviceNumber.ToString();
 
                 // If the program cannot start, for example because it is missing, the body reports
                 // false with the exception text instead of an error status.

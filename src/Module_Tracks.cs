@@ -60,8 +60,8 @@ namespace webmc
 				var playlistCollection = WebmcBackgroundAddIn.Host.Player.playlistCollection;
 				IWMPPlaylist media = null;
 
-				string filename = Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath);
-				if(filename.Length < 1)
+				string guid = Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath);
+				if(guid.Length < 1)
 					throw new HttpException(System.Net.HttpStatusCode.BadRequest, USAGE);
 				if(mc == null)
 					throw new HttpException(System.Net.HttpStatusCode.InternalServerError, "No mediaCollection");
@@ -70,32 +70,32 @@ namespace webmc
 
 				// Lookups run in this order and the first non-empty result wins. A content ID
 				// match therefore hides any later match on the same value.
-				var atomValuePairs = new string[][]{
+				var mediaTypes = new string[][]{
 					new string[]{"WM/WMContentID", "Audio"},
 					new string[]{"WM/WMCollectionGroupID", "Audio"},
 					new string[]{"TrackingID", "Audio"},
 					new string[]{"TrackingID", "Playlist"}};
-				foreach(var v in atomValuePairs)
+				foreach(var mediaType in mediaTypes)
 				{
 					try
 					{
-						if(v[1] == "Audio")
+						if(mediaType[1] == "Audio")
 						{
 							var query = mc.createQuery();
 							// The segment is URL-unescaped before matching.
-							query.addCondition(v[0], "Equals", Uri.UnescapeDataString(filename));
+							query.addCondition(mediaType[0], "Equals", Uri.UnescapeDataString(guid));
 							// Audio results come sorted by track number, ascending.
-							media = mc.getPlaylistByQuery(query, v[1], "WM/TrackNumber", true);
+							media = mc.getPlaylistByQuery(query, mediaType[1], "WM/TrackNumber", true);
 						}
-						else if(v[1] == "Playlist")
+						else if(mediaType[1] == "Playlist")
 						{
 							var query = mc.createQuery();
-							query.addCondition(v[0], "Equals", Uri.UnescapeDataString(filename));
+							query.addCondition(mediaType[0], "Equals", Uri.UnescapeDataString(guid));
 							// A playlist match is a media item whose name is then looked up in the
 							// playlist collection. The first playlist with that name is used.
-							var playlistResults = mc.getPlaylistByQuery(query, v[1], "Title", true);
-							var media2 = playlistResults.get_Item(0);
-							media = playlistCollection.getByName(media2.name).Item(0);
+							var playlistResults = mc.getPlaylistByQuery(query, mediaType[1], "Title", true);
+							var playlistItem = playlistResults.get_Item(0);
+							media = playlistCollection.getByName(playlistItem.name).Item(0);
 
 						}
 					}
@@ -103,7 +103,7 @@ namespace webmc
 					{
 						// Any query failure ends the search at once with a 400, without trying the
 						// remaining lookups.
-						throw new HttpException(System.Net.HttpStatusCode.BadRequest, "Query failed using GUID "+Uri.UnescapeDataString(filename)+"<br />"+ex.ToString());
+						throw new HttpException(System.Net.HttpStatusCode.BadRequest, "Query failed using GUID "+Uri.UnescapeDataString(guid)+"<br />"+ex.ToString());
 					}
 					if(media.count > 0)
 						break;
@@ -112,7 +112,7 @@ namespace webmc
 				// Reached with an empty result when every lookup found nothing.
 				if(media==null || media.count < 1)
 				{
-					throw new HttpException(System.Net.HttpStatusCode.BadRequest, "No item with GUID "+Uri.UnescapeDataString(filename));
+					throw new HttpException(System.Net.HttpStatusCode.BadRequest, "No item with GUID "+Uri.UnescapeDataString(guid));
 				}
 				else
 				{

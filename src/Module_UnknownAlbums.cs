@@ -72,7 +72,7 @@ namespace webmc
             {
                 JObject jsonObject = new JObject();
                 JArray jsonArray = new JArray();
-                JObject track = null;
+                JObject trackObject = null;
                 IWMPMediaCollection2 mediaCollection = (IWMPMediaCollection2)WebmcBackgroundAddIn.Host.Player.mediaCollection;
 
                 if (!(MYPATH.EndsWith(Path.GetFileNameWithoutExtension(context.Request.Uri.AbsolutePath))))
@@ -84,19 +84,19 @@ namespace webmc
 
                 query.addCondition("AlbumID", "Equals", "");
                 IWMPPlaylist albumTracks = mediaCollection.getPlaylistByQuery(query, "Audio", "Author", true);
-                IWMPMedia track1 = null;
+                IWMPMedia track = null;
 
                 for (int count = 0; count < albumTracks.count; count++)
                 {
-                    track1 = albumTracks[count];
-                    track = new JObject();
+                    track = albumTracks[count];
+                    trackObject = new JObject();
 
                     foreach (KeyValuePair<string, int> pair in m_trackMediaAtoms)
                     {
-                        track.Add(pair.Key, track1.getItemInfoByAtom(pair.Value));
+                        trackObject.Add(pair.Key, track.getItemInfoByAtom(pair.Value));
                     }
 
-                    jsonArray.Add(track);
+                    jsonArray.Add(trackObject);
                 }
 
                 jsonObject.Add("tracksArray", jsonArray);

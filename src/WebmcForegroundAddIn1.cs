@@ -48,17 +48,17 @@ namespace webmc
 
             string setaudio = Path.Combine(Webmc.BinDir, "setaudio_itemn.exe");
 
-            Process interlocutor = new Process();
+            Process process = new Process();
 
-            interlocutor.StartInfo.FileName = setaudio;
+            process.StartInfo.FileName = setaudio;
 
-            interlocutor.StartInfo.Arguments = "1";
+            process.StartInfo.Arguments = "1";
 
-            interlocutor.Start();
+            process.Start();
 
-            interlocutor.WaitForExit();
+            process.WaitForExit();
 
-            interlocutor.Dispose();
+            process.Dispose();
         }
     }
 }

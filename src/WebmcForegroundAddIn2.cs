@@ -47,17 +47,17 @@ namespace webmc
 
             string setaudio = Path.Combine(Webmc.BinDir, "setaudio_itemn.exe");
 
-            Process interlocutor = new Process();
+            Process process = new Process();
 
-            interlocutor.StartInfo.FileName = setaudio;
+            process.StartInfo.FileName = setaudio;
 
-            interlocutor.StartInfo.Arguments = "2";
+            process.StartInfo.Arguments = "2";
 
-            interlocutor.Start();
+            process.Start();
 
-            interlocutor.WaitForExit();
+            process.WaitForExit();
 
-            interlocutor.Dispose();
+            process.Dispose();
         }
     }
 }
