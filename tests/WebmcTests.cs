@@ -60,7 +60,7 @@ namespace webmc.Tests
             return array.Select(item => (string)item[key]).ToArray();
         }
 
-        // Issue 2: the server, the missing page, images and files.
+        // The server, the missing page, images and files.
 
         [Fact]
         public void UnknownPathGivesMissingPageWithEveryUsageAndVersion()
@@ -125,7 +125,7 @@ namespace webmc.Tests
             Fails("files/" + name, HttpStatusCode.BadRequest);
         }
 
-        // Issue 3: the library.
+        // The library.
 
         [Fact]
         public void AlbumsMatchAlbumArtistLetters()
@@ -206,7 +206,7 @@ namespace webmc.Tests
             Assert.Contains("t-none", Fails("artwork/t-none.png", HttpStatusCode.BadRequest));
         }
 
-        // Issue 4: playback and control.
+        // Playback and control.
 
         [Fact]
         public void PlayReplacesAndQueueAppendsInTrackOrder()
@@ -309,7 +309,7 @@ namespace webmc.Tests
             Fails("displayswitch/mirror", HttpStatusCode.BadRequest);
         }
 
-        // Issue 5: the foreground entry points and the dialog.
+        // The foreground entry points and the dialog.
 
         private static void Launch(IAddInModule addIn)
         {
